@@ -55,6 +55,7 @@ namespace System.EnterpriseServices {
         static readonly Dictionary<Type, Stack<ServicedComponent>> pools =
             new Dictionary<Type, Stack<ServicedComponent>>();
         readonly Type type;
+        readonly bool pooled;
         ServicedComponent instance;
 
         static ComponentProxy() {
@@ -66,7 +67,10 @@ namespace System.EnterpriseServices {
             };
         }
 
-        public ComponentProxy(Type type) : base(type) { this.type = type; }
+        public ComponentProxy(Type type) : base(type) {
+            this.type = type;
+            pooled = type.GetCustomAttribute<ObjectPoolingAttribute>()?.Enabled == true;
+        }
 
         public override IMessage Invoke(IMessage msg) {
             IConstructionCallMessage ctorMsg = msg as IConstructionCallMessage;
@@ -97,8 +101,7 @@ namespace System.EnterpriseServices {
 
         void Deactivate() {
             instance.Deactivate();
-            ObjectPoolingAttribute pooling = type.GetCustomAttribute<ObjectPoolingAttribute>();
-            if (pooling != null && pooling.Enabled && instance.CanBePooled()) {
+            if (pooled && instance.CanBePooled()) {
                 Stack<ServicedComponent> pool;
                 if (!pools.TryGetValue(type, out pool)) pools[type] = pool = new Stack<ServicedComponent>();
                 pool.Push(instance);

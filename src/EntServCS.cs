@@ -15,12 +15,14 @@ namespace EntServCS {
             // one after the other in the printed trace.
             c.AltroMetodo(); c.UnMetodo();
             // verifica rilascio CLIENTI...
+            c.Dispose();
             c = null;
             Console.WriteLine();
             /* il rilascio dell'intera classe è responsabilità del GC...*/
             Clienti c1 = new Clienti();
             c1.AltroMetodo(); c1.UnMetodo();
             // verifica rilascio CLIENTI...
+            c1.Dispose();
             c1 = null;
         }
         /// <summary>

@@ -28,13 +28,14 @@ namespace EntServCS.Tests {
         }
 
         [Fact]
-        public void MainCreatesAndActivatesEachClientiBeforeItsCalls() {
+        public void MainReleasesTheFirstClientiToThePoolThatServesTheSecond() {
             Console.SetIn(new StringReader(Environment.NewLine));
             string[] clienti = {
-                "Creazione Clienti", "Clienti - Attivazione in corso...",
-                "Clienti - AltroMetodo()", "Clienti - UnMetodo()"
+                "Clienti - Attivazione in corso...", "Clienti - AltroMetodo()",
+                "Clienti - UnMetodo()", "Clienti - Disattivazione in corso..."
             };
-            Assert.Equal(clienti.Concat(new[] { "" }).Concat(clienti).Concat(new[] { "" }),
+            Assert.Equal(new[] { "Creazione Clienti" }.Concat(clienti).Concat(new[] { "" })
+                    .Concat(clienti).Concat(new[] { "" }),
                 Trace(PoolingDemo.Main));
         }
 

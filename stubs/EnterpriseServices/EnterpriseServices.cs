@@ -29,6 +29,9 @@ namespace System.EnterpriseServices {
         protected internal virtual void Activate() { }
         protected internal virtual void Deactivate() { }
         protected internal virtual bool CanBePooled() { return (false); }
+        // The caller lets the instance go: it is deactivated as this call returns, like a call's
+        // finished work, and goes back to its pool where it may.
+        public void Dispose() { ContextUtil.SetComplete(); }
     }
 
     public static class ContextUtil {
